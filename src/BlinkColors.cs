@@ -1,0 +1,27 @@
+using UnityEngine;
+ 
+public class BlinkColors : MonoBehaviour {
+	public Color color1;
+	public Color color2;
+	public float interval;
+
+	private float lastTime;
+	private bool sw;
+
+	// Use this for initialization
+	private void Start () {
+		lastTime = Time.time;
+		gameObject.renderer.material.color = color1;
+	}
+
+	// Update is called once per frame
+	private void Update () {
+		if(Time.time-lastTime > interval){
+			lastTime = Time.time;
+			// sw starts false, so the first swap re-applies color1; color2 first shows after two
+			// intervals.
+			gameObject.renderer.material.color = sw ? color2 : color1; 
+			sw = !sw;
+		}
+	}
+}

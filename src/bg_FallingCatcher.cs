@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class bg_FallingCatcher : MonoBehaviour 
+{
+	
+}

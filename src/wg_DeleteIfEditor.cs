@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class wg_DeleteIfEditor : MonoBehaviour {
+
+    void Awake()
+    {
+        if (Application.isEditor) {
+            Destroy(gameObject);
+        }
+    }
+}
