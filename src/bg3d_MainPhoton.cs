@@ -19,6 +19,8 @@ public class bg3d_MainPhoton : MonoBehaviour
 	// Use this for initialization
 	void Start () 
 	{
+		DontDestroyOnLoad( gameObject );
+		
 		if( m_IsSinglePlayer )
 		{
 			PhotonNetwork.offlineMode = true;

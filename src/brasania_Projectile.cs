@@ -84,8 +84,8 @@ public class brasania_Projectile : Photon.MonoBehaviour {
             Quaternion rotonclient = (Quaternion)stream.ReceiveNext();
 
             //lag compensation
-            if (PhotonNetwork.time > m_LastUpdateTime) {
-                m_LastUpdateTime = PhotonNetwork.time;
+            if (info.timestamp > m_LastUpdateTime) {
+                m_LastUpdateTime = info.timestamp;
 
                 m_PosOnClients = posonclient;
                 m_RotOnClients = rotonclient; ;

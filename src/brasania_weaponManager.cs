@@ -74,6 +74,8 @@ public class brasania_weaponManager : Photon.MonoBehaviour {
 
                 photonView.RPC(_funcName, PhotonTargets.All, ht);
             }
+            m_isFlamer = false;
+            m_isSlimer = false;
           }
     }
 

@@ -168,6 +168,8 @@ public class photon_mainmenu : Photon.MonoBehaviour {
 
     void Awake()
     {
+        // Kept across level loads: the HUD, the joined room and OnLevelWasLoaded live on this object.
+        DontDestroyOnLoad(gameObject);
         // Starts in Awake so the probe is already running before Start.
         testConnection();
     }

@@ -1,0 +1,6 @@
+/// <summary>
+/// Kind of a BRASANIA_Button.
+/// </summary>
+public enum BRASANIA_ButtonType
+{
+}

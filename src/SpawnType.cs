@@ -1,0 +1,6 @@
+/// <summary>
+/// Kind of a SpawnableGO.
+/// </summary>
+public enum SpawnType
+{
+}
