@@ -242,14 +242,6 @@ public static class Game
 
     static void BuildLevel()
     {
-        GameObject single = Make("SinglePlayerEnemies", null);
-        GameObject level = Make("Level", null);
-        View(level, 1);
-        photon_level pl = level.AddComponent<photon_level>();
-        pl.m_LevelObjects = new GameObject[0];
-        pl.m_SinglePlayer = new[] { single };
-        pl.m_Turrets = new MonoBehaviour[0];
-
         GameObject ground = Make("Ground", null);
         ground.tag = "LevelGeometry";
         ground.transform.position = new Vector3(0, -0.5f, 0);
@@ -288,6 +280,15 @@ public static class Game
 
         BuildVehicle();
         BuildVehicleControls();
+
+        // Last, so the other objects are awake when it hands the level to the menu manager.
+        GameObject single = Make("SinglePlayerEnemies", null);
+        GameObject level = Make("Level", null);
+        View(level, 1);
+        photon_level pl = level.AddComponent<photon_level>();
+        pl.m_LevelObjects = new GameObject[0];
+        pl.m_SinglePlayer = new[] { single };
+        pl.m_Turrets = new MonoBehaviour[0];
     }
 
     static void BuildVehicle()

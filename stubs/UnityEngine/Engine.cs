@@ -537,7 +537,11 @@ namespace UnityEngine
         public static void Reset()
         {
             if (Resetting != null) Resetting();
-            foreach (GameObject go in s_Objects) go.m_Destroyed = true;
+            foreach (GameObject go in s_Objects)
+            {
+                go.m_Destroyed = true;
+                foreach (Component c in go.m_Components) c.m_Destroyed = true;
+            }
             s_Objects.Clear();
             s_Prefabs.Clear();
             s_Scenes.Clear();
