@@ -48,6 +48,8 @@ public class block3d_mp_ChatSystem : Photon.MonoBehaviour
         m_Instance = this;
 
         m_ChatMsgs = new List<ChatMsg>();
+
+        wg_EventsManager.OnPlayerSpawned += _playerName => OnPlayerSpawned();
     }
 
     void FixedUpdate()
