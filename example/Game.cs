@@ -297,6 +297,7 @@ public static class Game
         v.tag = "driveable";
         v.transform.position = new Vector3(0, 1, 10);
         Box<BoxCollider>(v, new Vector3(4, 2, 6), true);
+        Box<BoxCollider>(v, new Vector3(3, 1.5f, 5), false);
         Rigidbody rb = v.AddComponent<Rigidbody>();
         rb.isKinematic = true;
         PhotonView pv = View(v, 4);
