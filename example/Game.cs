@@ -136,10 +136,12 @@ public static class Game
         p.tag = "Player";
         PhotonView pv = View(p, 0);
         CharacterController cc = Box<CharacterController>(p, new Vector3(1, 2, 1), false);
-        cc.enabled = false;
-        p.AddComponent<FPSInputController>().enabled = false;
-        p.AddComponent<CharacterMotor>().enabled = false;
-        p.AddComponent<MouseLook>().enabled = false;
+        FPSInputController input = p.AddComponent<FPSInputController>();
+        input.enabled = false;
+        CharacterMotor motor = p.AddComponent<CharacterMotor>();
+        motor.enabled = false;
+        MouseLook look = p.AddComponent<MouseLook>();
+        look.enabled = false;
         p.AddComponent<AudioSource>().enabled = false;
         block3d_remoteHeadRot head = p.AddComponent<block3d_remoteHeadRot>();
 
@@ -173,6 +175,9 @@ public static class Game
         sync.m_Collector = collector;
         sync.m_txtMyName = name;
         sync.m_CC = cc;
+        sync.m_FPSInputController = input;
+        sync.m_CharacterMotor = motor;
+        sync.m_MouseLook = look;
         sync.m_RemoteHeadScript = head;
         sync.m_RemoteWeaponManager = weapons;
         sync.m_LocalPlayerStuff = remote;

@@ -62,7 +62,8 @@ public class wg_Projectile : MonoBehaviour
 			return;
 		}
 
-		if (_other.tag == "Enemy")
+		// Offline only: online the bullet data below carries the damage.
+		if (_other.tag == "Enemy" && PhotonNetwork.room == null)
 		{
             // Damage sits at index 2 and must be a boxed int, or the cast throws.
             float realDmg = ((int)m_BulletData[2]) * 1.0f;
