@@ -228,6 +228,22 @@ public class WeaponTests : World
     }
 
     [Fact]
+    public void Barrel_Online_BulletDamagesEnemyPlayerOnce()
+    {
+        Play();
+        Remote("pfb_NetworkPlayer", new Vector3(50, 1, 53));
+        wg_barrel barrel = new GameObject("Barrel").AddComponent<wg_barrel>();
+        barrel.transform.position = new Vector3(50, 1, 50);
+        barrel.m_Projectile = Game.VehicleBullet;
+        barrel.m_ProjectileSpeed = 2000;
+        Frames(0.04f);
+        barrel.Fire(new object[] { PhotonNetwork.player.ID, 7, 2, Quaternion.identity }, "Hover1");
+        Until(() => Rpcs("RPC_DoDamage").Count > 0);
+        Frames(0.5f);
+        Assert.Single(Rpcs("RPC_DoDamage"));
+    }
+
+    [Fact]
     public void Pickup_PlayerTouchesShotgun_GetsItAndItGoesEverywhere()
     {
         brasania_weaponManager wm = Play();
