@@ -15,6 +15,7 @@ public abstract class World : IDisposable
     static Stubs.GameServer s_Server;
     static Stubs.WebServer s_Web;
     protected static string LogFile;
+    readonly string m_Data;
 
     protected World()
     {
@@ -28,12 +29,17 @@ public abstract class World : IDisposable
             Environment.SetEnvironmentVariable("PHOTON_SERVER", "127.0.0.1:" + s_Server.Port);
             Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + s_Web.Port);
         }
-        Environment.SetEnvironmentVariable("UNITY_DATA", Path.Combine(Path.GetTempPath(), "unitydata-" + Guid.NewGuid().ToString("N")));
+        m_Data = Path.Combine(Path.GetTempPath(), "unitydata-" + Guid.NewGuid().ToString("N"));
+        Environment.SetEnvironmentVariable("UNITY_DATA", m_Data);
         Engine.Reset();
         Everyplay.Metadata.Clear();
     }
 
-    public virtual void Dispose() { Engine.Reset(); }
+    public virtual void Dispose()
+    {
+        Engine.Reset();
+        if (Directory.Exists(m_Data)) Directory.Delete(m_Data, true);
+    }
 
     /// <summary>Runs frames of 20 ms, in real time, until the condition holds; fails after the timeout.</summary>
     protected static void Until(Func<bool> condition, float timeout = 10f)
