@@ -139,9 +139,6 @@ namespace UnityEngine
             return found;
         }
 
-        /// <summary>Methods of that name on the object's type and its bases, private ones included.</summary>
-        public static MethodInfo[] FindMethods(object target, string name) { return Methods(target.GetType(), name); }
-
         internal static bool Call(object target, string name)
         {
             foreach (MethodInfo m in Methods(target.GetType(), name))
@@ -204,8 +201,7 @@ namespace UnityEngine
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
-            Coroutine co = new Coroutine { m_Owner = owner };
-            co.m_Routines.Push(routine);
+            Coroutine co = new Coroutine { m_Owner = owner, m_Routine = routine };
             Step(co);
             if (!co.m_Done) s_Coroutines.Add(co);
             return co;
@@ -213,7 +209,7 @@ namespace UnityEngine
 
         static void Step(Coroutine co)
         {
-            IEnumerator r = co.m_Routines.Peek();
+            IEnumerator r = co.m_Routine;
             bool more;
             try { more = r.MoveNext(); }
             catch (Exception e) { Debug.LogException(e); more = false; }

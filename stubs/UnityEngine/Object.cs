@@ -316,7 +316,7 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour m_Owner;
-        internal Stack<IEnumerator> m_Routines = new Stack<IEnumerator>();
+        internal IEnumerator m_Routine;
         internal object m_Waiting;
         internal float m_WakeTime;
         internal bool m_Done;
