@@ -6,22 +6,6 @@ using Hashtable = ExitGames.Client.Photon.Hashtable;
 /// <summary>Jobs 1 to 5: connect, player name, rooms, the room list and entering the level.</summary>
 public class LobbyTests : World
 {
-    NetworkingPeer m_Other;
-
-    public override void Dispose()
-    {
-        if (m_Other != null) m_Other.Disconnect();
-        base.Dispose();
-    }
-
-    NetworkingPeer Other()
-    {
-        m_Other = new NetworkingPeer();
-        m_Other.Connect("1.20", "Other");
-        Until(() => m_Other.State == PeerState.JoinedLobby);
-        return m_Other;
-    }
-
     [Fact]
     public void Connect_AfterTheProbe_ShowsPlayersOnlineAndPing()
     {
@@ -83,7 +67,7 @@ public class LobbyTests : World
     public void CreateRoom_ListsSceneAndModeInTheLobby()
     {
         photon_mainmenu menu = StartGame();
-        NetworkingPeer other = Other();
+        NetworkingPeer other = Connect();
         menu.AttemptCreateRoom0();
         Until(() => other.RoomList.Length == 1);
         RoomInfo room = other.RoomList[0];
@@ -97,7 +81,7 @@ public class LobbyTests : World
     public void CreateRoom_NameTaken_TriesAgain()
     {
         photon_mainmenu menu = StartGame();
-        NetworkingPeer other = Other();
+        NetworkingPeer other = Connect();
         string taken = "Town " + new System.Random(7).Next(0, 999);
         other.CreateRoom(taken);
         Until(() => other.InRoom);
@@ -125,12 +109,10 @@ public class LobbyTests : World
         Frames(0.1f);
         Assert.Contains("No rooms available...", GUI.Drawn);
 
-        NetworkingPeer other = Other();
+        NetworkingPeer other = Connect();
         Hashtable props = new Hashtable { { "SceneName", "level_town" }, { "GameMode", "DM" }, { "MaxKills", 7 } };
         other.CreateRoom("Town 1", true, true, 8, props, new[] { "SceneName", "GameMode" });
-        NetworkingPeer full = new NetworkingPeer();
-        full.Connect("1.20", "Full");
-        Until(() => full.State == PeerState.JoinedLobby);
+        NetworkingPeer full = Connect("1.20", "Full");
         full.CreateRoom("Town 2", true, true, 1, new Hashtable { { "SceneName", "level_town" }, { "GameMode", "DM" } }, new[] { "SceneName", "GameMode" });
         Until(() => GUI.Drawn.Contains("[DM] Town 1"));
         Assert.Contains("1/8", GUI.Drawn);

@@ -8,23 +8,14 @@ using Object = UnityEngine.Object;
 /// <summary>Jobs 10, 13, 14, 32, 33, 34: in-game round, player and transform sync, other flows.</summary>
 public class NetworkTests : World
 {
-    NetworkingPeer m_Other;
     block3d_InGamePhoton m_Game;
-
-    public override void Dispose()
-    {
-        if (m_Other != null) m_Other.Disconnect();
-        base.Dispose();
-    }
 
     NetworkingPeer Other(string version, string room)
     {
-        m_Other = new NetworkingPeer();
-        m_Other.Connect(version, "Other");
-        Until(() => m_Other.State == PeerState.JoinedLobby);
-        m_Other.JoinRoom(room, true);
-        Until(() => m_Other.InRoom);
-        return m_Other;
+        NetworkingPeer other = Connect(version);
+        other.JoinRoom(room, true);
+        Until(() => other.InRoom);
+        return other;
     }
 
     // A player prefab without scripts: the parts the flows set up by name.
@@ -249,7 +240,7 @@ public class NetworkTests : World
     public void Tester_JoinsRandomElseCreates_AndInstantiates(bool roomOpen)
     {
         GameObject pfb = Player("pfb_Tester");
-        if (roomOpen) Other("tests_0.1", "T" + Guid.NewGuid());
+        NetworkingPeer other = roomOpen ? Other("tests_0.1", "T" + Guid.NewGuid()) : null;
         Engine.AddScene("tester", () =>
         {
             GameObject go = Game.Make("Tester", null);
@@ -262,7 +253,7 @@ public class NetworkTests : World
         Assert.Equal(new[] { "Joined" }, GUI.Drawn.ToArray());
         Assert.Equal(!roomOpen, PhotonNetwork.isMasterClient);
         Assert.Equal(new Vector3(1, 2, 3), Object.FindObjectOfType<PhotonView>().transform.position);
-        if (roomOpen) Until(() => m_Other.Received.Exists(m => (string)m[0] == "inst" && (string)m[2] == "pfb_Tester"));
+        if (roomOpen) Until(() => other.Received.Exists(m => (string)m[0] == "inst" && (string)m[2] == "pfb_Tester"));
     }
 
     [Fact]

@@ -8,24 +8,14 @@ using Object = UnityEngine.Object;
 /// <summary>Jobs 6 to 9, 11 and 12: spawn, damage and kills, round win, leave, scoreboard and chat.</summary>
 public class RoundTests : World
 {
-    NetworkingPeer m_Other;
-
-    public override void Dispose()
-    {
-        if (m_Other != null) m_Other.Disconnect();
-        base.Dispose();
-    }
-
     NetworkingPeer Join(int kills = 0)
     {
-        m_Other = new NetworkingPeer();
-        m_Other.Connect("1.20", "Other");
-        Until(() => m_Other.State == PeerState.JoinedLobby);
-        m_Other.JoinRoom(PhotonNetwork.room.name);
-        Until(() => m_Other.InRoom && PhotonNetwork.playerList.Length == 2);
-        m_Other.SetPlayerCustomProperties(new Hashtable { { "Kills", 0 }, { "Deaths", 0 }, { "Kills_Buffer", kills }, { "Deaths_Buffer", 1 } });
+        NetworkingPeer other = Connect();
+        other.JoinRoom(PhotonNetwork.room.name);
+        Until(() => other.InRoom && PhotonNetwork.playerList.Length == 2);
+        other.SetPlayerCustomProperties(new Hashtable { { "Kills", 0 }, { "Deaths", 0 }, { "Kills_Buffer", kills }, { "Deaths_Buffer", 1 } });
         Until(() => PhotonNetwork.playerList[1].customProperties["Deaths_Buffer"] != null);
-        return m_Other;
+        return other;
     }
 
     static brasania_PhotonHit Mine()

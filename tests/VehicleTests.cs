@@ -6,22 +6,12 @@ using Hashtable = ExitGames.Client.Photon.Hashtable;
 /// <summary>Jobs 20 to 23: entering, driving and shooting vehicles, their network control, damage and hover driving.</summary>
 public class VehicleTests : World
 {
-    NetworkingPeer m_Other;
-
-    public override void Dispose()
-    {
-        if (m_Other != null) m_Other.Disconnect();
-        base.Dispose();
-    }
-
     NetworkingPeer Other()
     {
-        m_Other = new NetworkingPeer();
-        m_Other.Connect("1.20", "Other");
-        Until(() => m_Other.State == PeerState.JoinedLobby);
-        m_Other.JoinRoom(PhotonNetwork.room.name);
-        Until(() => m_Other.InRoom && PhotonNetwork.room.playerCount == 2);
-        return m_Other;
+        NetworkingPeer other = Connect();
+        other.JoinRoom(PhotonNetwork.room.name);
+        Until(() => other.InRoom && PhotonNetwork.room.playerCount == 2);
+        return other;
     }
 
     static T Find<T>(string name) where T : Component

@@ -10,8 +10,6 @@ public class WeaponTests : World
 {
     NetworkingPeer m_Other;
 
-    public override void Dispose() { if (m_Other != null) m_Other.Disconnect(); base.Dispose(); }
-
     public class Rec : MonoBehaviour
     {
         public List<object> Got = new List<object>();
@@ -23,9 +21,7 @@ public class WeaponTests : World
     brasania_weaponManager Play(bool otherHosts = false)
     {
         photon_mainmenu menu = otherHosts ? StartGame() : EnterLevel();
-        m_Other = new NetworkingPeer();
-        m_Other.Connect("1.20", "Other");
-        Until(() => m_Other.State == PeerState.JoinedLobby);
+        m_Other = Connect();
         if (otherHosts)
         {
             m_Other.CreateRoom("Town 1", true, true, 8, new Hashtable { { "SceneName", Game.LevelScene }, { "GameMode", "DM" }, { "MaxKills", 9 } }, new[] { "SceneName" });

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using UnityEngine;
@@ -16,6 +17,7 @@ public abstract class World : IDisposable
     static Stubs.WebServer s_Web;
     protected static string LogFile;
     readonly string m_Data;
+    readonly List<NetworkingPeer> m_Peers = new List<NetworkingPeer>();
 
     protected World()
     {
@@ -35,10 +37,21 @@ public abstract class World : IDisposable
         Everyplay.Metadata.Clear();
     }
 
-    public virtual void Dispose()
+    public void Dispose()
     {
+        foreach (NetworkingPeer p in m_Peers) p.Disconnect();
         Engine.Reset();
         if (Directory.Exists(m_Data)) Directory.Delete(m_Data, true);
+    }
+
+    /// <summary>A second client in the lobby of that game version; it disconnects when the test ends.</summary>
+    protected NetworkingPeer Connect(string version = "1.20", string name = "Other")
+    {
+        NetworkingPeer p = new NetworkingPeer();
+        m_Peers.Add(p);
+        p.Connect(version, name);
+        Until(() => p.State == PeerState.JoinedLobby);
+        return p;
     }
 
     /// <summary>Runs frames of 20 ms, in real time, until the condition holds; fails after the timeout.</summary>
