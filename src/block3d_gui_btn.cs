@@ -75,6 +75,12 @@ public class block3d_gui_btn : MonoBehaviour
 
     }
 
+    public void Activate()
+    {
+        m_IsDeactivating = false;
+        this.gameObject.SetActive(true);
+    }
+
     /// <summary>
     /// Set the flag before disabling so no further Update acts on the button.
     /// </summary>

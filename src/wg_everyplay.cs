@@ -60,6 +60,7 @@ public class wg_Everyplay : MonoBehaviour {
 			{
 				if(!m_BtnEveryplay.gameObject.activeSelf)
 				{
+					m_BtnEveryplay.SetActive(true);
 					m_BtnEveryplay.SendMessage("Activate");
 				}
 			}

@@ -12,8 +12,6 @@ public class ServiceTests : World
         public string Got = "";
         void SetAdType(string v) { Got += "type" + v + " "; }
         void SetAdTimer(string v) { Got += "timer" + v; }
-        void Activate() { gameObject.SetActive(true); }
-        void Deactivate() { gameObject.SetActive(false); }
     }
 
     static string Out(Action a)
@@ -207,9 +205,13 @@ public class ServiceTests : World
     [Fact]
     public void Everyplay_RecordsALife_StopsAfterKill_ShowsReplay()
     {
-        GameObject btn = new GameObject("BtnEveryplay");
-        btn.AddComponent<Recv>();
         GameObject go = Inactive("Everyplay");
+        GameObject btn = new GameObject("BtnEveryplay");
+        btn.transform.position = new Vector3(0.5f, 0.5f, 0);
+        btn.AddComponent<GUITexture>().pixelInset = new Rect(-80, -24, 160, 48);
+        block3d_gui_btn replay = btn.AddComponent<block3d_gui_btn>();
+        replay.m_BtnType = BTN_TYPE.callfunction; replay.m_FunctionGameObject = go; replay.m_FuncName = "PlayLast";
+        replay.m_GUI_ToEnable = replay.m_GUI_ToDisable = new GameObject[0];
         wg_Everyplay ep = go.AddComponent<wg_Everyplay>();
         ep.m_ENABLED = true;
         ep.m_BtnEveryplay = btn;
@@ -233,7 +235,8 @@ public class ServiceTests : World
         Assert.False(Everyplay.IsRecording());
         Assert.Equal("BG3D Bob Ann", Everyplay.Metadata["gamename"] + " " + Everyplay.Metadata["player"] + " " + Everyplay.Metadata["shotby"]);
         int n = Everyplay.Playbacks;
-        ep.PlayLast();
+        Input.SetMouse(new Vector3(512, 384, 0), true); Frames(0.02f);
+        Input.SetMouse(new Vector3(512, 384, 0), false); Frames(0.02f);
         Assert.Equal(n + 1, Everyplay.Playbacks);
     }
 

@@ -172,7 +172,7 @@ namespace UnityEngine
         internal static void SendMessage(GameObject go, string name, object value, bool hasValue, SendMessageOptions options)
         {
             bool received = false;
-            foreach (Component c in go.m_Components.ToArray())
+            if (go.activeInHierarchy) foreach (Component c in go.m_Components.ToArray())
             {
                 if (!(c is MonoBehaviour) || !c) continue;
                 foreach (MethodInfo m in Methods(c.GetType(), name))
