@@ -191,6 +191,7 @@ public static class Game
         bg_EnterVehicle enter = p.AddComponent<bg_EnterVehicle>();
         enter.m_EnterVehicleKeyCode = KeyCode.E;
         enter.m_CC = cc;
+        enter.m_PlayerMotor = input;
         enter.m_Cam = cam.GetComponent<Camera>();
         enter.m_LocalCharacter = remote;
         return p;
@@ -245,6 +246,10 @@ public static class Game
 
     public static int LevelViews = 5;
 
+    // Each spawn point faces Hover1 (at 0, 1, 10; trigger 4 x 6) from 16 m off the trigger's side.
+    public static readonly Vector3[] SpawnPoints = { new Vector3(0, 1, 29), new Vector3(-18, 1, 10) };
+    static readonly float[] SpawnYaws = { 180, 90 };
+
     static void BuildLevel()
     {
         GameObject ground = Make("Ground", null);
@@ -252,10 +257,11 @@ public static class Game
         ground.transform.position = new Vector3(0, -0.5f, 0);
         Box<BoxCollider>(ground, new Vector3(400, 1, 400), false);
 
-        for (int i = 0; i < 2; i++)
+        for (int i = 0; i < SpawnPoints.Length; i++)
         {
             GameObject sp = Make("SpawnPoint" + i, null);
-            sp.transform.position = new Vector3(i * 30, 1, -20);
+            sp.transform.position = SpawnPoints[i];
+            sp.transform.eulerAngles = new Vector3(0, SpawnYaws[i], 0);
             sp.AddComponent<bg_Spawnpoint>();
         }
 
@@ -333,6 +339,10 @@ public static class Game
         hc.Movement = v.AddComponent<MovementEngine>();
         wg_HoverMotor motor = v.AddComponent<wg_HoverMotor>();
         motor.enabled = false;
+        // Tuned for the town: it hovers about where it stands and gains 10 m/s each second.
+        motor.m_hoverHeight = 1.5f;
+        motor.m_HoverForce = 30f;
+        motor.m_MovementSpeed = hc.Movement.m_MovementSpeed = 5f;
 
         wg_PhotonRemoteDisabler rd = v.AddComponent<wg_PhotonRemoteDisabler>();
         rd.m_PV = pv;

@@ -109,6 +109,10 @@ public static class Program
         Console.WriteLine("--- screen (" + Application.loadedLevelName + ")");
         foreach (GUIText t in UnityEngine.Object.FindObjectsOfType<GUIText>())
             if (t.enabled && t.text != string.Empty) Console.WriteLine(t.name + ": " + t.text);
+        foreach (GUITexture t in UnityEngine.Object.FindObjectsOfType<GUITexture>())
+            if (t.enabled) Console.WriteLine("button: " + t.name);
+        foreach (GameObject p in GameObject.FindGameObjectsWithTag("Player"))
+            Console.WriteLine("player: " + p.name + " at " + p.transform.position + (p.transform.parent != null ? " in " + p.transform.parent.name : ""));
         foreach (string s in GUI.Drawn) Console.WriteLine("gui: " + s);
         Console.WriteLine("---");
     }

@@ -42,7 +42,7 @@ public class RoundTests : World
         brasania_PhotonHit me = Mine();
         Assert.NotNull(me);
         Assert.Equal(PhotonNetwork.player.name, me.name);
-        Assert.Contains(me.transform.position, new[] { new Vector3(0, 1, -20), new Vector3(30, 1, -20) });
+        Assert.Contains(me.transform.position, Game.SpawnPoints);
         Assert.False(roomCam.activeSelf);
     }
 
@@ -56,10 +56,10 @@ public class RoundTests : World
         GameObject enemy = new GameObject("enemy");
         enemy.tag = "Enemy";
         enemy.AddComponent<BoxCollider>();
-        enemy.transform.position = new Vector3(first * 30 + 2, 1, -20);
+        enemy.transform.position = Game.SpawnPoints[first] + new Vector3(2, 0, 0);
         UnityEngine.Random.seed = 3;
         menu.OnBtnGo_Clicked();
-        Assert.Equal(new Vector3((1 - first) * 30, 1, -20), Mine().transform.position);
+        Assert.Equal(Game.SpawnPoints[1 - first], Mine().transform.position);
     }
 
     [Fact]

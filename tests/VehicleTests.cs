@@ -34,20 +34,23 @@ public class VehicleTests : World
         Frames(0.06f);
     }
 
-    static bg_EnterVehicle SpawnOnVehicle(photon_mainmenu menu)
+    // Spawned at a spawn point, the player walks forward until the enter button shows.
+    static bg_EnterVehicle SpawnAndWalkToVehicle(photon_mainmenu menu)
     {
         menu.OnBtnGo_Clicked();
         bg_EnterVehicle me = UnityEngine.Object.FindObjectOfType<bg_EnterVehicle>();
         Frames(0.1f);
-        me.transform.position = new Vector3(0, 1, 10);
-        Frames(0.1f);
+        Assert.False(wg_VehicleController.Instance.IsButtonEnterEnabled);
+        Input.SetAxis("Vertical", 1);
+        Until(() => wg_VehicleController.Instance.IsButtonEnterEnabled);
+        Input.SetAxis("Vertical", 0);
         return me;
     }
 
     [Fact]
     public void EnterVehicle_KeyNearIt_SeatsShootsAndExits()
     {
-        bg_EnterVehicle me = SpawnOnVehicle(EnterLevel());
+        bg_EnterVehicle me = SpawnAndWalkToVehicle(EnterLevel());
         bg_Vehicle hover = Find<bg_Vehicle>("Hover1");
         wg_VehicleController vc = wg_VehicleController.Instance;
         Assert.True(vc.IsButtonEnterEnabled);
@@ -107,12 +110,17 @@ public class VehicleTests : World
         Until(() => hover.transform.position.y > 0);
         Assert.Equal(new Vector3(0, 2, 10), hover.transform.position);
         Assert.Equal(4f, hp.m_CurrentHP);
+        // Its body (1.5 high) comes down on the ground's top at y 0 and stays above it.
+        float lowest = float.MaxValue;
+        for (int i = 0; i < 50; i++) { Frames(0.02f); lowest = Math.Min(lowest, hover.transform.position.y); }
+        Assert.InRange(lowest, 0.74f, 2f);
+        Assert.InRange(hover.transform.position.y, 0.74f, 2f);
     }
 
     [Fact]
     public void RemoteDisabler_DriverElsewhere_NoControlHere_MasterTakesBackWhenTheyLeave()
     {
-        bg_EnterVehicle me = SpawnOnVehicle(EnterLevel());
+        bg_EnterVehicle me = SpawnAndWalkToVehicle(EnterLevel());
         bg_Vehicle hover = Find<bg_Vehicle>("Hover1");
         PhotonView pv = hover.photonView;
         NetworkingPeer other = Other();

@@ -134,6 +134,7 @@ public class WeaponTests : World
     {
         brasania_weaponManager wm = Play();
         wm.transform.position = new Vector3(0, 1, -20);
+        wm.transform.rotation = Quaternion.identity;
         brasania_rangedWeapon gun = Gun(wm, REMOTE_PROJECTILE_TYPE.rpg);
         gun.m_IsRayCastAttack = true;
         gun.m_Projectile = Bullet();

@@ -1,6 +1,8 @@
 // Stand-in for the Unity engine's physics: box colliders at their transform, rigidbodies moved by
 // velocity, gravity and forces each fixed step, enter/stay/exit trigger and collision messages on
-// both objects, ray and sphere queries and IgnoreCollision. There is no collision response.
+// both objects, ray and sphere queries and IgnoreCollision. The one collision response: a
+// non-kinematic rigidbody's solid collider is moved out of a solid collider with no rigidbody along
+// the axis of least overlap and loses its velocity along that axis (no friction, no bounce).
 using System;
 using System.Collections.Generic;
 
@@ -104,6 +106,7 @@ namespace UnityEngine
         {
             foreach (Rigidbody rb in Object.FindObjectsOfType<Rigidbody>()) rb.Step(dt);
             List<Collider> cs = Colliders();
+            foreach (Collider c in cs) if (!c.isTrigger && c.gameObject.GetComponent<Rigidbody>() is Rigidbody rb && !rb.isKinematic) PushOut(c, rb, cs);
             HashSet<Tuple<Collider, Collider>> now = new HashSet<Tuple<Collider, Collider>>();
             List<Tuple<Collider, Collider, string>> messages = new List<Tuple<Collider, Collider, string>>();
             for (int i = 0; i < cs.Count; i++)
@@ -122,6 +125,25 @@ namespace UnityEngine
                 bool trigger = m.Item1.isTrigger || m.Item2.isTrigger;
                 Send(m.Item1, m.Item2, trigger, m.Item3);
                 Send(m.Item2, m.Item1, trigger, m.Item3);
+            }
+        }
+
+        static void PushOut(Collider c, Rigidbody rb, List<Collider> cs)
+        {
+            foreach (Collider o in cs)
+            {
+                if (o.isTrigger || o.gameObject.GetComponent<Rigidbody>() != null || s_Ignored.Contains(Tuple.Create(c, o))) continue;
+                Bounds a = c.bounds, b = o.bounds;
+                if (!Overlap(a, b)) continue;
+                Vector3 d = a.center - b.center, e = a.extents + b.extents;
+                float[] depth = { e.x - Mathf.Abs(d.x), e.y - Mathf.Abs(d.y), e.z - Mathf.Abs(d.z) };
+                float[] side = { d.x < 0 ? -1 : 1, d.y < 0 ? -1 : 1, d.z < 0 ? -1 : 1 }, v = { rb.velocity.x, rb.velocity.y, rb.velocity.z };
+                int axis = depth[0] <= depth[1] && depth[0] <= depth[2] ? 0 : depth[1] <= depth[2] ? 1 : 2;
+                float[] push = new float[3];
+                push[axis] = side[axis] * depth[axis];
+                v[axis] = 0;
+                rb.transform.position += new Vector3(push[0], push[1], push[2]);
+                rb.velocity = new Vector3(v[0], v[1], v[2]);
             }
         }
 
