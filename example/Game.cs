@@ -246,9 +246,9 @@ public static class Game
 
     public static int LevelViews = 5;
 
-    // Each spawn point faces Hover1 (at 0, 1, 10; trigger 4 x 6) from 16 m off the trigger's side.
+    static readonly Vector3 HoverPosition = new Vector3(0, 1, 10);
+    // Each spawn point faces Hover1 (trigger 4 x 6) from 16 m off the trigger's side.
     public static readonly Vector3[] SpawnPoints = { new Vector3(0, 1, 29), new Vector3(-18, 1, 10) };
-    static readonly float[] SpawnYaws = { 180, 90 };
 
     static void BuildLevel()
     {
@@ -261,7 +261,7 @@ public static class Game
         {
             GameObject sp = Make("SpawnPoint" + i, null);
             sp.transform.position = SpawnPoints[i];
-            sp.transform.eulerAngles = new Vector3(0, SpawnYaws[i], 0);
+            sp.transform.LookAt(HoverPosition);
             sp.AddComponent<bg_Spawnpoint>();
         }
 
@@ -306,7 +306,7 @@ public static class Game
     {
         GameObject v = Make("Hover1", null);
         v.tag = "driveable";
-        v.transform.position = new Vector3(0, 1, 10);
+        v.transform.position = HoverPosition;
         Box<BoxCollider>(v, new Vector3(4, 2, 6), true);
         Box<BoxCollider>(v, new Vector3(3, 1.5f, 5), false);
         Rigidbody rb = v.AddComponent<Rigidbody>();

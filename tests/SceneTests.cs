@@ -24,12 +24,6 @@ public class SceneTests : World
         return b;
     }
 
-    static void Press(Vector3 at)
-    {
-        Input.SetMouse(at, true); Frames(0.02f);
-        Input.SetMouse(at, false); Frames(0.02f);
-    }
-
     static void JoinOffline() { PhotonNetwork.offlineMode = true; PhotonNetwork.CreateRoom("r"); }
 
     [Fact]

@@ -206,12 +206,7 @@ public class ServiceTests : World
     public void Everyplay_RecordsALife_StopsAfterKill_ShowsReplay()
     {
         GameObject go = Inactive("Everyplay");
-        GameObject btn = new GameObject("BtnEveryplay");
-        btn.transform.position = new Vector3(0.5f, 0.5f, 0);
-        btn.AddComponent<GUITexture>().pixelInset = new Rect(-80, -24, 160, 48);
-        block3d_gui_btn replay = btn.AddComponent<block3d_gui_btn>();
-        replay.m_BtnType = BTN_TYPE.callfunction; replay.m_FunctionGameObject = go; replay.m_FuncName = "PlayLast";
-        replay.m_GUI_ToEnable = replay.m_GUI_ToDisable = new GameObject[0];
+        GameObject btn = Game.Button("BtnEveryplay", null, 0.5f, 0.5f, go, "PlayLast").gameObject;
         wg_Everyplay ep = go.AddComponent<wg_Everyplay>();
         ep.m_ENABLED = true;
         ep.m_BtnEveryplay = btn;
@@ -235,8 +230,7 @@ public class ServiceTests : World
         Assert.False(Everyplay.IsRecording());
         Assert.Equal("BG3D Bob Ann", Everyplay.Metadata["gamename"] + " " + Everyplay.Metadata["player"] + " " + Everyplay.Metadata["shotby"]);
         int n = Everyplay.Playbacks;
-        Input.SetMouse(new Vector3(512, 384, 0), true); Frames(0.02f);
-        Input.SetMouse(new Vector3(512, 384, 0), false); Frames(0.02f);
+        Press(new Vector3(512, 384, 0));
         Assert.Equal(n + 1, Everyplay.Playbacks);
     }
 

@@ -72,6 +72,13 @@ public abstract class World : IDisposable
         for (float t = 0; t < seconds; t += 0.02f) Engine.Frame(0.02f);
     }
 
+    /// <summary>A left mouse press and release at a screen point, a frame each.</summary>
+    protected static void Press(Vector3 at)
+    {
+        Input.SetMouse(at, true); Frames(0.02f);
+        Input.SetMouse(at, false); Frames(0.02f);
+    }
+
     /// <summary>Starts the game as the host does: the menu scene, then the staging scene, in the lobby.</summary>
     protected static photon_mainmenu StartGame()
     {
