@@ -30,8 +30,8 @@ public class bg_AnimationSync : MonoBehaviour
 		m_Animation[ m_AnimWalk ].AddMixingTransform( m_LegL );  
 		m_Animation[ m_AnimWalk ].AddMixingTransform( m_LegR );  
 	
-		// Put the attack in the upper body and don't mix it with anything else
-		m_Animation[ m_AnimIdle ].layer = 2;
+		// Keep the idle below the walk's layer, so a walk takes the legs over it
+		m_Animation[ m_AnimIdle ].layer = 0;
 		m_Animation[ m_AnimIdle].AddMixingTransform( m_LegL );  
 		m_Animation[ m_AnimIdle].AddMixingTransform( m_LegR );  
 	}

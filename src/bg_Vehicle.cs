@@ -125,10 +125,7 @@ public class bg_Vehicle : Photon.MonoBehaviour {
 		if (m_CurrentDriverScript != null) {
             m_CurrentDriverScript.SetParent(null);
 			m_CurrentDriverScript.SetPositionToSeat(m_CurrentSeat.GetTransform().position + m_PlayerResetOffset, false);
-			Quaternion rot = transform.rotation;
-			rot.w = 0;
-			rot.x = 0;
-			rot.z = 0;
+			Quaternion rot = Quaternion.Euler(0, transform.eulerAngles.y, 0);
 			m_CurrentDriverScript.SetRotationToSeat(rot, false);
 			m_CurrentDriverScript = null;
 			m_CurrentSeat = null;

@@ -8,6 +8,7 @@ public class block3d_ragdoll : MonoBehaviour
 	public GameObject m_Chest;
 	public float m_Force;
 	public Texture2D m_cameraTexture;
+	private bool m_IsSleeping;
 	
 	
 	// Use this for initialization
@@ -20,6 +21,10 @@ public class block3d_ragdoll : MonoBehaviour
 	
 	public void SleepRagdoll( float _sleeptime )
 	{
+		// Start and the hit script both ask; only the first call pushes and sleeps the body.
+		if( m_IsSleeping ) return;
+		m_IsSleeping = true;
+
 		if( m_Chest != null )
 		{
 			m_Chest.rigidbody.AddForce( m_Chest.transform.up * m_Force );

@@ -21,7 +21,9 @@ public class brasania_PlayerStats : MonoBehaviour {
     public void ReceiveDmg(int _dmg) {
         m_HP -= _dmg;
         if (m_HP <= 0) {
-            Camera.main.gameObject.SetActive(true);
+            if (Camera.main != null) {
+                Camera.main.gameObject.SetActive(true);
+            }
             PhotonNetwork.Destroy(gameObject);            
         }        
     }

@@ -54,9 +54,8 @@ public class block3d_ObjectSpawner : Photon.MonoBehaviour
 		//spawn n random objects from array on this transform at design time
 		foreach(SpawnableGO spawn in m_Spawnables)
 		{		
-			// The offsets add up across entries, so each spawnable is placed relative to the
-			// previous one's offset.
-			_pos += spawn.m_Offset;
+			// Each spawnable is placed at its own offset from the spawn position.
+			Vector3 pos = _pos + spawn.m_Offset;
 			// A random value above 1 - m_Chance succeeds with probability m_Chance; for example,
 			// 0.3 gives a 30% chance.
 			float chance = 1.0f - spawn.m_Chance;
@@ -75,7 +74,7 @@ public class block3d_ObjectSpawner : Photon.MonoBehaviour
 						v3RandSpawn = Vector3.zero;
 					}
 					//get a random spawn
-					GameObject clone = (GameObject)PhotonNetwork.Instantiate(spawn.m_Prefabs[UnityEngine.Random.Range(0,spawn.m_Prefabs.Length)].name,v3RandSpawn*spawn.m_DisFromSpawner + _pos,transform.rotation,0);
+					GameObject clone = (GameObject)PhotonNetwork.Instantiate(spawn.m_Prefabs[UnityEngine.Random.Range(0,spawn.m_Prefabs.Length)].name,v3RandSpawn*spawn.m_DisFromSpawner + pos,transform.rotation,0);
 					if(spawn.m_AddRigidbody)
 					{
 						clone.AddComponent<Rigidbody>();						
@@ -97,9 +96,9 @@ public class block3d_ObjectSpawner : Photon.MonoBehaviour
 	public void OnRxSpawnEvent(Vector3 _pos)
 	{
 		Debug.Log("OnRxSpawnEvent ");
-		// A view ID below zero means the view has no network identity yet, so the request is
+		// A view ID of zero means the view has no network identity yet, so the request is
 		// dropped.
-		if(photonView != null && !photonView.destroyedByPhotonNetworkOrQuit && photonView.viewID >= 0)
+		if(photonView != null && !photonView.destroyedByPhotonNetworkOrQuit && photonView.viewID > 0)
 		{
 			photonView.RPC("SpawnOnMC",PhotonTargets.MasterClient,_pos);//call this on MC
 		}

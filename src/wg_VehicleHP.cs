@@ -266,7 +266,7 @@ public class wg_VehicleHP : MonoBehaviour
                     breakVehicle();
                 }
             }
-
+            return;
         }
 
         if (m_PV == null)

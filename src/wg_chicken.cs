@@ -14,7 +14,7 @@ public class wg_Chicken : MonoBehaviour {
 	void Update () {
 		// Moves only after touching an object with the run tag; it never stops once started.
 		if(m_IsOnFloor){
-			transform.Translate(transform.forward * m_MoveSpeed * Time.deltaTime);
+			transform.Translate(Vector3.forward * m_MoveSpeed * Time.deltaTime);
 		}
 	}
 

@@ -16,9 +16,9 @@ public class wg_LocalWeapon : MonoBehaviour {
 			Hashtable _htData = _ht as Hashtable;
 			_htData["idx"] = m_Idx;
 			_htData["shooterid"] = PhotonNetwork.player.ID;
-			// Bullet id is player ID plus a random 1 to 999998, so ids from different players can
-			// collide.
-			_htData["bulletid"] = PhotonNetwork.player.ID+Random.Range(1,999999);
+			// Bullet id is the player ID in the millions plus a random 1 to 999998, so ids from
+			// different players never collide.
+			_htData["bulletid"] = PhotonNetwork.player.ID*1000000+Random.Range(1,999999);
 			m_WeaponManager.FireOnRemote(_htData);
 		}
 	}

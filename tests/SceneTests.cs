@@ -98,7 +98,8 @@ public class SceneTests : World
         Screen.SetResolution(1024, 1024, false);
         Assert.Equal(new Rect(0, 128, 1024, 768), BRASANIA_HELPERS.SCALE(design));
         JoinOffline();
-        Go("cam").AddComponent<Camera>().tag = "MainCamera";
+        GameObject cam = Go("cam");
+        cam.AddComponent<Camera>().tag = "MainCamera";
         Go("timer").AddComponent<BRASANIA_ONGUI_TESTER>().m_StartedMatch = true;
         GameObject p = Go("player");
         p.AddComponent<PhotonView>();
@@ -108,6 +109,7 @@ public class SceneTests : World
         s.ReceiveDmg(99);
         Frames(0.02f);
         Assert.Contains("HP = 1", GUI.Drawn);
+        cam.SetActive(false);
         s.ReceiveDmg(1);
         Frames(0.02f);
         Assert.True(p == null);
@@ -229,9 +231,12 @@ public class SceneTests : World
         blink.gameObject.AddComponent<MeshRenderer>();
         blink.color1 = Color.red; blink.color2 = Color.blue; blink.interval = 0.1f;
         Go("ground").AddComponent<BoxCollider>().tag = "LevelGeometry";
-        GameObject chicken = Go("chicken"), body = Go("body"), anim = Go("anim");
+        GameObject chicken = Go("chicken"), body = Go("body"), anim = Go("anim"), turned = Go("turned");
         chicken.AddComponent<BoxCollider>();
         chicken.AddComponent<wg_Chicken>();
+        turned.transform.rotation = Quaternion.Euler(0, 90, 0);
+        turned.AddComponent<BoxCollider>();
+        turned.AddComponent<wg_Chicken>();
         anim.transform.parent = body.transform;
         var a = anim.AddComponent<Animation>();
         a.AddClip(new AnimationClip("idle", 1), "idle");
@@ -244,6 +249,7 @@ public class SceneTests : World
         Frames(0.3f);
         Assert.Equal(Color.blue, blink.renderer.material.color);
         Assert.True(a.IsPlaying("idle") && chicken.transform.position.z > 0.2f);
+        Assert.True(turned.transform.position.x > 0.2f && Mathf.Abs(turned.transform.position.z) < 0.01f);
     }
 
     [Fact]

@@ -69,10 +69,12 @@ public class VehicleTests : World
         wg_Projectile bullet = UnityEngine.Object.FindObjectOfType<wg_Projectile>();
         Assert.Equal("Hover1", bullet.m_ParentName);
 
+        hover.transform.rotation = Quaternion.Euler(0, 90, 0);
         Hold("btnExitVehicle", true);
         Hold("btnExitVehicle", false);
         Assert.Null(me.m_CurrentVehicle);
         Assert.Null(me.transform.parent);
+        Assert.InRange(me.transform.eulerAngles.y, 89f, 91f);
         Assert.Equal(0, PhotonNetwork.room.customProperties["Hover1_DriverID"]);
         Assert.True(hover.rigidbody.isKinematic);
     }
@@ -82,6 +84,7 @@ public class VehicleTests : World
     {
         Game.Build();
         Application.LoadLevel(Game.LevelScene);
+        PhotonNetwork.offlineMode = true;
         GameObject p = new GameObject("Player");
         Game.Box<CharacterController>(p, new Vector3(1, 2, 1), false);
         bg_EnterVehicle me = p.AddComponent<bg_EnterVehicle>();
