@@ -19,9 +19,7 @@ public class WgAds {
 					UnityEngine.Debug.LogError("Last ads time is " + lvb);
 					
 					DateTime lva = System.DateTime.Now;
-					// AddHours returns a new DateTime; the result is discarded, so the stored time
-					// is the current time.
-					lva.AddHours(8);
+					lva = lva.AddHours(8);
 					
 					PlayerPrefs.SetString(ppKeyUnityAds, lva.ToBinary().ToString());
 					lvb = Convert.ToInt64( PlayerPrefs.GetString(ppKeyUnityAds));
@@ -42,7 +40,7 @@ public class WgAds {
 		set
 		{
 			DateTime temp = System.DateTime.Now;
-			temp.AddHours(8);
+			temp = temp.AddHours(8);
 			PlayerPrefs.SetString(ppKeyUnityAds, temp.ToBinary().ToString());
 		}
 	} 

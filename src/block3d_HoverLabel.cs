@@ -33,7 +33,7 @@ public class block3d_HoverLabel : MonoBehaviour
 						m_Lbl.text = m_MyNetworkPlayer.name;
 					}
 				}
-			}else
+			}else if(m_Lbl != null)
 			{
 				m_Lbl.enabled = false;
 			}

@@ -58,6 +58,12 @@ public class block3d_InGamePhoton : Photon.MonoBehaviour {
 		PhotonNetwork.isMessageQueueRunning = true;
 		m_isPaused = true;
 		
+		// With no room, Awake is already on its way back to the menu.
+		if(PhotonNetwork.room == null)
+		{
+			return;
+		}
+
 		// GameMode and MaxKills are read straight from the room properties, so the room has to
 		// define them before this scene starts.
 		m_GameMode= (string)PhotonNetwork.room.customProperties["GameMode"];	

@@ -85,7 +85,7 @@ public class block3d_VisibilityDetection : MonoBehaviour
             if (Physics.Raycast(m_PlayerTransform.position + m_Offset, distFromEnemyToPlayer, out hit))
             {
                 string hitName = hit.collider.gameObject.name;
-                string targetName = m_Target.name;
+                string targetName = m_Target != null ? m_Target.name : string.Empty;
 
                 // Names are compared, not objects, so a different collider with the same name as
                 // the target counts as the target.

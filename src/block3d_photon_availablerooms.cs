@@ -38,14 +38,10 @@ public class block3d_photon_availablerooms : MonoBehaviour {
 	{
 		if (PhotonNetwork.connectionStateDetailed == PeerState.JoinedLobby)
 		{
-			// The cached list refreshes only when the room count changes, so player count changes
-			// in an existing room are missed until then.
-			if(m_AvailableRooms.Count != PhotonNetwork.GetRoomList().Length)
-			{
-				m_AvailableRooms.Clear();
-				m_AvailableRooms.AddRange(PhotonNetwork.GetRoomList());
-				 m_AvailableRooms.Sort(sortRooms);
-			}
+			// The cached list refreshes every frame, so player counts stay current.
+			m_AvailableRooms.Clear();
+			m_AvailableRooms.AddRange(PhotonNetwork.GetRoomList());
+			 m_AvailableRooms.Sort(sortRooms);
 		}
 	}
 	

@@ -14,10 +14,10 @@ public class BRASANIA_HELPERS {
 	}
 
 	/// <summary>
-	/// Scales a single length via the y coordinate, so the vertical centering offset is included.
+	/// Scales a single length via the height, without the centering offset.
 	/// </summary>
 	public static float SCALE (float _float){
-		return scale(null, new Rect(0,_float,0,0), null).yMin;		
+		return scale(null, new Rect(0,0,0,_float), null).height;		
 	}
 
 	public static void SCALE (GUIText _guitext){

@@ -27,8 +27,8 @@ public class photon_level : Photon.MonoBehaviour
 			{
 				foreach (MonoBehaviour script in m_Turrets)
 				{
-					// Turret entries are not null checked, unlike the single player objects.
-					script.enabled = false;
+					if (script != null)
+						script.enabled = false;
 				}
 			}
 			

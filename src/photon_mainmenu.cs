@@ -159,6 +159,7 @@ public class photon_mainmenu : Photon.MonoBehaviour {
             CancelInvoke("testConnection");
             m_HasInternet = true;
         }
+        www.Dispose();
     }
 
     void testConnection()
@@ -235,13 +236,14 @@ public class photon_mainmenu : Photon.MonoBehaviour {
        
         // m_SpawnPoints is reset to null in LoadMap and refilled by AddSpawnPoint, so spawning
         // before any point registers throws here.
-        bg_Spawnpoint _pos = m_SpawnPoints[Random.Range(0, m_SpawnPoints.Count)];
+        int _start = Random.Range(0, m_SpawnPoints.Count), _tried = 0;
+        bg_Spawnpoint _pos = m_SpawnPoints[_start];
 
-        // Retries until a point reports CanSpawn, with no limit; if none can spawn this loop never
-        // ends, and an empty list throws on the index.
-        while (!_pos.CanSpawn())
+        // Tries the points in turn from a random one until one reports CanSpawn; if none can, the
+        // last one tried is used. An empty list throws on the index.
+        while (!_pos.CanSpawn() && ++_tried < m_SpawnPoints.Count)
         {
-            _pos = m_SpawnPoints[Random.Range(0, m_SpawnPoints.Count)];
+            _pos = m_SpawnPoints[(_start + _tried) % m_SpawnPoints.Count];
         }
         
 
@@ -272,12 +274,11 @@ public class photon_mainmenu : Photon.MonoBehaviour {
     private void spawnPlayer() {
 
         
-        // quiteToMain only loads the staging scene; it does not return, so the spawn below still
-        // runs with no room.
+        // With no room, Go goes back to the staging scene instead of spawning.
         if(PhotonNetwork.room == null)
         {
             quiteToMain();
-            
+            return;
         }
 
         if(m_RoundEnded)

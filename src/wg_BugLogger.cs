@@ -16,6 +16,10 @@ public class wg_BugLogger:MonoBehaviour
         Application.RegisterLogCallback(HandleLog);      
     }
 
+    void OnDestroy() {
+        Application.RegisterLogCallback(null);
+    }
+
     private void Start()
     {
         StartCoroutine(checkLoggerSerive());

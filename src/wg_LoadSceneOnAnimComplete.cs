@@ -10,12 +10,11 @@ public class wg_LoadSceneOnAnimComplete : MonoBehaviour {
 	void Start () {
 		Debug.Log (animation[m_AnimName].normalizedSpeed);
 		Debug.Log (animation[m_AnimName].normalizedTime);
-		// Speed changes playback rate, but the Invoke below uses the clip length unscaled, so the
-		// load time ignores this multiplier.
+		// Speed changes playback rate, so the load waits the clip length at that rate.
 		animation[m_AnimName].speed = m_AnimationTimeMulti; 
 		animation.Play(m_AnimName);
 
-		Invoke("Trigger", animation[m_AnimName].length);
+		Invoke("Trigger", animation[m_AnimName].length / m_AnimationTimeMulti);
 	}
 
 	public void Trigger (){

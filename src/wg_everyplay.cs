@@ -38,6 +38,16 @@ public class wg_Everyplay : MonoBehaviour {
 		StartCoroutine(setButtonActive());
 	}
 
+	void OnDestroy ()
+	{
+		Everyplay.ReadyForRecording -= OnReadyForRecording;
+		Everyplay.RecordingStarted -= Everyplay_RecordingStarted;
+		Everyplay.RecordingStopped -= Everyplay_RecordingStopped;
+
+		wg_EventsManager.OnPlayerKilled -= HandleOnPlayerKilled;
+		wg_EventsManager.OnPlayerSpawned -= HandleOnPlayerSpawned;
+	}
+
 	void Everyplay_RecordingStopped ()
 	{
 		Debug.Log("wg_Everyplay->Everyplay_RecordingStopped");

@@ -60,6 +60,10 @@ public class RoundTests : World
         UnityEngine.Random.seed = 3;
         menu.OnBtnGo_Clicked();
         Assert.Equal(Game.SpawnPoints[1 - first], Mine().transform.position);
+
+        // Both points taken: Go still places a player on one of them.
+        menu.OnBtnGo_Clicked();
+        Assert.Equal(2, Object.FindObjectsOfType<brasania_PhotonHit>().Count(h => h.photonView.isMine && Game.SpawnPoints.Contains(h.transform.position)));
     }
 
     [Fact]

@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-    public class WWW : CustomYieldInstruction
+    public class WWW : CustomYieldInstruction, IDisposable
     {
         static readonly HttpClient client = new HttpClient(new HttpClientHandler
         {
@@ -54,6 +54,13 @@ namespace UnityEngine
                 if (tex == null) tex = MakeTexture(body);
                 return tex;
             }
+        }
+
+        /// <summary>Lets go of the downloaded body and texture.</summary>
+        public void Dispose()
+        {
+            body = null;
+            tex = null;
         }
 
         public static string EscapeURL(string s)
