@@ -6,7 +6,7 @@ public class BlinkColors : MonoBehaviour {
 	public float interval;
 
 	private float lastTime;
-	private bool sw;
+	private bool useColor2;
 
 	// Use this for initialization
 	private void Start () {
@@ -18,10 +18,10 @@ public class BlinkColors : MonoBehaviour {
 	private void Update () {
 		if(Time.time-lastTime > interval){
 			lastTime = Time.time;
-			// sw starts false, so the first swap re-applies color1; color2 first shows after two
-			// intervals.
-			gameObject.renderer.material.color = sw ? color2 : color1; 
-			sw = !sw;
+			// useColor2 starts false, so the first swap re-applies color1; color2 first shows after
+			// two intervals.
+			gameObject.renderer.material.color = useColor2 ? color2 : color1; 
+			useColor2 = !useColor2;
 		}
 	}
 }

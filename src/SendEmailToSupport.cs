@@ -7,15 +7,15 @@ public class SendEmailToSupport : MonoBehaviour
 	private void SendEmail()
 	{
 		string email = "support@feedback-desk.example";
-		string subject = MyEscapeURL("Feedback on "+appName);
-		string body = MyEscapeURL("");
+		string subject = escapeURL("Feedback on "+appName);
+		string body = escapeURL("");
 		Application.OpenURL("mailto:" + email + "?subject=" + subject + "&body=" + body);
 	}
 	/// <summary>
 	/// EscapeURL encodes spaces as "+", which mail clients show literally in mailto links, so they
 	/// become "%20".
 	/// </summary>
-	string MyEscapeURL (string url)
+	string escapeURL (string url)
 	{
 		return WWW.EscapeURL(url).Replace("+","%20");
 	}

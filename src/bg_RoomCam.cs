@@ -19,8 +19,8 @@ public class bg_RoomCam : MonoBehaviour {
 	void Start () {
 		m_CamStartRot = transform.localEulerAngles;
 		
-		AudioListener m_Listener = gameObject.GetComponent<AudioListener>();
-		if (m_Listener != null)
+		AudioListener listener = gameObject.GetComponent<AudioListener>();
+		if (listener != null)
 		{
 		}
 		

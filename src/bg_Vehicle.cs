@@ -203,18 +203,18 @@ public class bg_Vehicle : Photon.MonoBehaviour {
         return isSceneObj;
     }
 
-    public int GetViewIDOfOwner() {
-        int viewidofowner = 0;
+    public int GetOwnerID() {
+        int ownerID = 0;
 
         if ( photonView != null) {
             if( photonView.owner != null) {
-                viewidofowner = photonView.owner.ID;
+                ownerID = photonView.owner.ID;
             }
             else {
                 Debug.Log("Vehicle PUN owner is null");
             }
         }
-        return viewidofowner;
+        return ownerID;
     }
 
     public void SwapControlToMC() {

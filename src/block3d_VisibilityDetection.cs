@@ -79,10 +79,10 @@ public class block3d_VisibilityDetection : MonoBehaviour
             Vector3 direction = Camera.main.gameObject.transform.position - Vector3.up - (m_PlayerTransform.position + m_Offset);
             float distance = direction.magnitude;
 
-            Vector3 distFromEnemyToPlayer = direction/ distance;
+            Vector3 dirFromEnemyToPlayer = direction/ distance;
 
             RaycastHit hit;
-            if (Physics.Raycast(m_PlayerTransform.position + m_Offset, distFromEnemyToPlayer, out hit))
+            if (Physics.Raycast(m_PlayerTransform.position + m_Offset, dirFromEnemyToPlayer, out hit))
             {
                 string hitName = hit.collider.gameObject.name;
                 string targetName = m_Target != null ? m_Target.name : string.Empty;

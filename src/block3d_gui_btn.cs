@@ -58,7 +58,7 @@ public class block3d_gui_btn : MonoBehaviour
 
                 if (m_BtnTexture.HitTest(t.position) == true && t.phase == TouchPhase.Began)
                 {
-                    doBtnfucntions();
+                    doBtnFunctions();
                 }
             }
         }
@@ -66,7 +66,7 @@ public class block3d_gui_btn : MonoBehaviour
         {
             if (Input.GetMouseButtonDown(0) && m_BtnTexture.HitTest(Input.mousePosition) == true)
             {
-                doBtnfucntions();
+                doBtnFunctions();
             }
         }
 
@@ -90,7 +90,7 @@ public class block3d_gui_btn : MonoBehaviour
         this.gameObject.SetActive(false);
     }
 
-    public void doBtnfucntions()
+    public void doBtnFunctions()
     {
         // Enabling runs before disabling, so an object in both lists ends up disabled.
         foreach (GameObject go in m_GUI_ToEnable)
@@ -141,9 +141,9 @@ public class block3d_gui_btn : MonoBehaviour
     /// </summary>
     void destroyAllGO()
     {
-        GameObject[] darr = (GameObject[])FindObjectsOfType(typeof(GameObject));
+        GameObject[] allObjects = (GameObject[])FindObjectsOfType(typeof(GameObject));
 
-        foreach (GameObject go in darr)
+        foreach (GameObject go in allObjects)
         {
             if (go.transform.parent == null)
             {

@@ -118,10 +118,10 @@ public class block3d_photonPlayerSync : Photon.MonoBehaviour
 					mouseLook.enabled = true;
 				}
 				
-				FPSInputController fPSInputController = gameObject.GetComponent<FPSInputController>();
-				if( fPSInputController != null )
+				FPSInputController fpsInputController = gameObject.GetComponent<FPSInputController>();
+				if( fpsInputController != null )
 				{
-					fPSInputController.enabled = true;
+					fpsInputController.enabled = true;
 				}
 				
 				MouseLook mouseLook2 = gameObject.GetComponent<MouseLook>();
@@ -407,9 +407,9 @@ public class block3d_photonPlayerSync : Photon.MonoBehaviour
 	}
 	
 	[RPC]
-	public void WeArePaused( string m_PausedPlayer )
+	public void WeArePaused( string _pausedPlayer )
 	{
-		Debug.Log( m_PausedPlayer + " Paused, WeArePaused on (" + PhotonNetwork.player.name + ")" );
+		Debug.Log( _pausedPlayer + " Paused, WeArePaused on (" + PhotonNetwork.player.name + ")" );
 		
 		// run this on the client that owns this player
 		// if i am not mine, then i am owned by some other on, try to a new player MC
@@ -422,7 +422,7 @@ public class block3d_photonPlayerSync : Photon.MonoBehaviour
 				if( PhotonNetwork.isMasterClient )
 				{
 					// store my ID
-					int _PreId = photonView.owner.ID;
+					int _previousOwnerID = photonView.owner.ID;
 					
 					// Setting owner to master client
 					photonView.viewID = PhotonNetwork.AllocateViewID();
@@ -431,18 +431,18 @@ public class block3d_photonPlayerSync : Photon.MonoBehaviour
 					PhotonNetwork.Destroy( this.gameObject );
 					
 					// find the paused players vehicle
-					bg_Vehicle[] _veh = FindObjectsOfType<bg_Vehicle>();
-					if( _veh != null )
+					bg_Vehicle[] _vehicles = FindObjectsOfType<bg_Vehicle>();
+					if( _vehicles != null )
 					{
 						// find by owner ID
-						foreach( bg_Vehicle _vehInsc in _veh )
+						foreach( bg_Vehicle _vehicle in _vehicles )
 						{
-							int _localID = _vehInsc.GetViewIDOfOwner();
-							Debug.Log( "PreId " + _PreId + " vehicle owner " + _localID );
-							if( _localID == _PreId )
+							int _ownerID = _vehicle.GetOwnerID();
+							Debug.Log( "PreId " + _previousOwnerID + " vehicle owner " + _ownerID );
+							if( _ownerID == _previousOwnerID )
 							{
 								// pass control to the MC on this vehicle
-								_vehInsc.SwapControlToMC();
+								_vehicle.SwapControlToMC();
 							}
 						}
 					}

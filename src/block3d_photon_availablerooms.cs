@@ -62,7 +62,6 @@ public class block3d_photon_availablerooms : MonoBehaviour {
 			
 			lblStyle.fontSize = (int)(Screen.height * m_LblScale);
 			lblStyle.normal.textColor = Color.black;
-			lblStyle.normal.textColor = Color.black;
 			
 			if (m_AreaStyle != string.Empty)
 				GUILayout.BeginArea(BRASANIA_HELPERS.SCALE(m_RoomsPos), string.Empty, m_AreaStyle);
@@ -83,9 +82,9 @@ public class block3d_photon_availablerooms : MonoBehaviour {
 					{
 						GUILayout.BeginHorizontal("box");
 					
-						string m_PlayerStr = string.Format("[{0}] {1}", (string)_r.customProperties["GameMode"], _r.name);
+						string _roomLabel = string.Format("[{0}] {1}", (string)_r.customProperties["GameMode"], _r.name);
 					
-						GUILayout.Label(m_PlayerStr, lblStyle);
+						GUILayout.Label(_roomLabel, lblStyle);
 					
 						GUILayout.FlexibleSpace();
 					
@@ -97,8 +96,6 @@ public class block3d_photon_availablerooms : MonoBehaviour {
 					
 						if (GUILayout.Button("Join Room", btnStyle))
 						{
-							System.Collections.Hashtable _JoinRoomSettings = new System.Collections.Hashtable();
-							_JoinRoomSettings.Add("room", _r.name);
 							// The main menu is told about the join before the request is sent.
 							photon_mainmenu.Instance.OnJoinRoomName();
 							PhotonNetwork.JoinRoom(_r.name);

@@ -83,8 +83,8 @@ public class block3d_pickup_obj : Photon.MonoBehaviour
 	{
 		if( m_transform != null )
 		{
-			float _col = Mathf.PingPong( Time.time, m_YVar );
-			Vector3 _pos = new Vector3( m_transform.position.x, m_StartPos.y + _col, m_transform.position.z );
+			float _yOffset = Mathf.PingPong( Time.time, m_YVar );
+			Vector3 _pos = new Vector3( m_transform.position.x, m_StartPos.y + _yOffset, m_transform.position.z );
 			
 			m_transform.position = Vector3.Lerp( m_transform.position, _pos, Time.deltaTime * m_SyncSpeed );
 			

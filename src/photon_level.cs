@@ -17,10 +17,10 @@ public class photon_level : Photon.MonoBehaviour
 		// scripts start.
 		if (PhotonNetwork.connectionStateDetailed == PeerState.Joined)
 		{
-			foreach(GameObject _of in m_SinglePlayer)
+			foreach(GameObject _go in m_SinglePlayer)
 			{
-				if (_of != null)
-					_of.SetActive(false);
+				if (_go != null)
+					_go.SetActive(false);
 			}
 			
 			if (m_Turrets != null)

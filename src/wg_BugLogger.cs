@@ -22,7 +22,7 @@ public class wg_BugLogger:MonoBehaviour
 
     private void Start()
     {
-        StartCoroutine(checkLoggerSerive());
+        StartCoroutine(checkLoggerService());
     }
 
     private void TestServer()
@@ -30,7 +30,7 @@ public class wg_BugLogger:MonoBehaviour
         HandleLog("Log", "Stack", LogType.Error);
     }
 
-    private IEnumerator checkLoggerSerive()
+    private IEnumerator checkLoggerService()
     {
         WWWForm form = new WWWForm();
         form.AddField("appid", m_AppId);
