@@ -39,7 +39,7 @@ public class bg_AnimationSync : MonoBehaviour
 	// Update is called once per frame
 	void Update () 
 	{
-		Vector3 velocity = ( m_PrePos - m_ParentTrans.position ) / Time.deltaTime;;
+		Vector3 velocity = ( m_PrePos - m_ParentTrans.position ) / Time.deltaTime;
 		
 		float hor = Mathf.Abs( velocity.x );
 		float ver = Mathf.Abs( velocity.z );
@@ -50,9 +50,6 @@ public class bg_AnimationSync : MonoBehaviour
 		}
 		else
 		{
-			float ratio = Mathf.Abs( ( m_PrePos - m_ParentTrans.position ).magnitude / Time.deltaTime );
-				ratio = Mathf.Clamp( ratio, 0, 5.0f );
-			
 			playAnim( m_AnimWalk );
 		}
 		

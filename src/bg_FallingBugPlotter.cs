@@ -48,8 +48,7 @@ public class bg_FallingBugPlotter : MonoBehaviour {
 			float z = float.Parse(temp[2]);
 
 			// The parsed second field is ignored; every sphere is drawn at height m_Y.
-			Vector3 rValue =  new Vector3(x,m_Y,z);
-			return rValue;
+			return new Vector3(x,m_Y,z);
 		}
 		
 		catch(System.FormatException)

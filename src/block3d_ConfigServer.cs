@@ -1,6 +1,5 @@
 using System.Collections;
 using UnityEngine;
-using System.Collections;
 using System.Xml;
 using System.Xml.Serialization;
 using System.IO;

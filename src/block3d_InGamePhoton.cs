@@ -28,7 +28,7 @@ public class block3d_InGamePhoton : Photon.MonoBehaviour {
 	public GUIText m_txtTime;
 	public int m_MaxKillsToWin;
 	public GUIText m_PauseText;
-	private string m_FinshedStr;
+	private string m_FinishedStr;
 	public GameObject m_BTNGO;
 	public AudioSource m_Music;
 	public Texture2D m_cameraTexture;
@@ -141,7 +141,7 @@ public class block3d_InGamePhoton : Photon.MonoBehaviour {
 		{
 			if(m_RoundEnded)
 			{
-				m_PauseText.text = m_FinshedStr;
+				m_PauseText.text = m_FinishedStr;
 			}
 			
 			GUILayout.BeginArea(BRASANIA_HELPERS.SCALE(m_BoxPos),string.Empty,"box");
@@ -165,7 +165,7 @@ public class block3d_InGamePhoton : Photon.MonoBehaviour {
 				GUILayout.Label(player.name,lblSt);
 				if(player.customProperties.ContainsKey("Kills"))
 				{
-					int kills = (int)(object)player.customProperties["Kills"];
+					int kills = (int)player.customProperties["Kills"];
 					
 					{
 						GUILayout.Label("Kills: "+kills.ToString(),lblSt);
@@ -177,7 +177,7 @@ public class block3d_InGamePhoton : Photon.MonoBehaviour {
 								
 				if(player.customProperties.ContainsKey("Deaths"))
 				{
-					int deaths = (int)(object)player.customProperties["Deaths"];
+					int deaths = (int)player.customProperties["Deaths"];
 					
 					{
 						GUILayout.Label("Deaths: "+deaths.ToString(),lblSt);
@@ -254,7 +254,7 @@ public class block3d_InGamePhoton : Photon.MonoBehaviour {
 			{
 				if(player.customProperties.ContainsKey("Kills"))
 				{
-					int kills = (int)(object)player.customProperties["Kills"];
+					int kills = (int)player.customProperties["Kills"];
 					
 					if(kills >= m_MaxKillsToWin)
 					{
@@ -262,7 +262,7 @@ public class block3d_InGamePhoton : Photon.MonoBehaviour {
 						
 						// The first player in list order who reaches the target is named the
 						// winner.
-						m_FinshedStr = string.Format("{0} Won!",player.name);
+						m_FinishedStr = string.Format("{0} Won!",player.name);
 						return true;
 					}		
 				}
@@ -293,7 +293,7 @@ public class block3d_InGamePhoton : Photon.MonoBehaviour {
 	private static int sortPlayers( PhotonPlayer A, PhotonPlayer B )
 	{
 		if(B.customProperties["Kills"] != null && A.customProperties["Kills"] != null)
-			return (int)(object)B.customProperties["Kills"] - (int)(object)A.customProperties["Kills"];		
+			return (int)B.customProperties["Kills"] - (int)A.customProperties["Kills"];		
 		
 		return 0;
 	}
@@ -308,7 +308,7 @@ public class block3d_InGamePhoton : Photon.MonoBehaviour {
 		}
 		
 		// The result stays on screen for five seconds before the restart.
-		yield return new WaitForSeconds(5);//5
+		yield return new WaitForSeconds(5);
 		
 		StartCoroutine(Restart());
 	}
@@ -337,7 +337,7 @@ public class block3d_InGamePhoton : Photon.MonoBehaviour {
 		// After a one-second pause, the play button reappears so the player can respawn.
 		yield return new WaitForSeconds(1);
 		
-		m_FinshedStr = string.Empty;
+		m_FinishedStr = string.Empty;
 		
 		m_RoundEnded = false;
 		m_BTNGO.guiTexture.enabled  = true;

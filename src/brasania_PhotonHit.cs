@@ -136,8 +136,7 @@ public class brasania_PhotonHit : Photon.MonoBehaviour {
             return;
         int dmg = (int)_hitdata[0];
         int shooterid = (int)_hitdata[1];
-        float fldmg = (float)dmg;
-        gotHit(fldmg, shooterid);
+        gotHit(dmg, shooterid);
     }
 
     private void gotHit(float _dmg, int _shooterid) {
@@ -281,11 +280,8 @@ public class brasania_PhotonHit : Photon.MonoBehaviour {
             int val = (int)_player.customProperties[_key];
             val++;
 
-            ExitGames.Client.Photon.Hashtable h,h2;
-
-            h2 = new ExitGames.Client.Photon.Hashtable();
-            h2.Add(_key, val);
-            h = h2;
+            ExitGames.Client.Photon.Hashtable h = new ExitGames.Client.Photon.Hashtable();
+            h.Add(_key, val);
 
             _player.SetCustomProperties(h);
 

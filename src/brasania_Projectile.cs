@@ -18,11 +18,11 @@ public class brasania_Projectile : Photon.MonoBehaviour {
     public int m_DebrisCnt;
     public float m_ExplosionForce;
     public float m_ExplosionVol;
-    private Transform transform;
+    private Transform m_Transform;
     double m_LastUpdateTime;
 
     void Start() {        
-        transform = gameObject.transform;
+        m_Transform = gameObject.transform;
 
         if (photonView != null) {
             object[] data = photonView.instantiationData;
@@ -41,8 +41,8 @@ public class brasania_Projectile : Photon.MonoBehaviour {
             if (rigidbody) {
                 Destroy(rigidbody);
             }
-            m_PosOnClients = transform.position;
-            m_RotOnClients = transform.rotation;
+            m_PosOnClients = m_Transform.position;
+            m_RotOnClients = m_Transform.rotation;
 
         } else {            
             this.Invoke("destroyMe", 5);
@@ -67,8 +67,8 @@ public class brasania_Projectile : Photon.MonoBehaviour {
     void Update() {
 
         if (!photonView.isMine) {
-            transform.position = Vector3.Lerp(transform.position, m_PosOnClients, Time.deltaTime * m_SyncSpeed);
-            transform.rotation = Quaternion.Lerp(transform.rotation, m_RotOnClients, Time.deltaTime * m_SyncSpeed);
+            m_Transform.position = Vector3.Lerp(m_Transform.position, m_PosOnClients, Time.deltaTime * m_SyncSpeed);
+            m_Transform.rotation = Quaternion.Lerp(m_Transform.rotation, m_RotOnClients, Time.deltaTime * m_SyncSpeed);
         }
     }
 
@@ -76,8 +76,8 @@ public class brasania_Projectile : Photon.MonoBehaviour {
     public void OnPhotonSerializeView(PhotonStream stream, PhotonMessageInfo info) {
 
         if (stream.isWriting) {
-            stream.SendNext(transform.position);
-            stream.SendNext(transform.rotation);
+            stream.SendNext(m_Transform.position);
+            stream.SendNext(m_Transform.rotation);
         } else {
 
             Vector3 posonclient = (Vector3)stream.ReceiveNext();
@@ -88,7 +88,7 @@ public class brasania_Projectile : Photon.MonoBehaviour {
                 m_LastUpdateTime = info.timestamp;
 
                 m_PosOnClients = posonclient;
-                m_RotOnClients = rotonclient; ;
+                m_RotOnClients = rotonclient;
             }
         }
     }
@@ -103,7 +103,7 @@ public class brasania_Projectile : Photon.MonoBehaviour {
     public void CreateDebris() {
         
         if (m_ImpactSFX != null) {
-            AudioSource.PlayClipAtPoint(m_ImpactSFX, transform.position, m_ExplosionVol);
+            AudioSource.PlayClipAtPoint(m_ImpactSFX, m_Transform.position, m_ExplosionVol);
         }
 
         if (m_PfbDebris == null)
@@ -112,7 +112,7 @@ public class brasania_Projectile : Photon.MonoBehaviour {
         if (m_ExplodeOnCollision) {
             for (int i = 0; i < m_DebrisCnt; i++) {
                 Vector3 vel = UnityEngine.Random.onUnitSphere;
-                GameObject debris = (GameObject)Instantiate(m_PfbDebris, transform.position, Quaternion.identity);
+                GameObject debris = (GameObject)Instantiate(m_PfbDebris, m_Transform.position, Quaternion.identity);
                 debris.AddComponent<Rigidbody>();
                 debris.rigidbody.velocity = vel * m_ExplosionForce;
 

@@ -60,15 +60,15 @@ public class brasania_rangedWeapon : MonoBehaviour {
          
 
         
-        Hashtable list = _ht as Hashtable;
-        if (list != null) {            
-            Vector3 pos = (Vector3)list["pos"];
-            Quaternion rot = (Quaternion)list["rot"];
-            Vector3 vec = (Vector3)list["velocity"];//local                
-            float speed = (float)list["speed"];
-            float dmg = (float)list["dmg"];
-            float varx = (float)list["varx"];
-            float vary = (float)list["vary"];
+        Hashtable data = _ht as Hashtable;
+        if (data != null) {            
+            Vector3 pos = (Vector3)data["pos"];
+            Quaternion rot = (Quaternion)data["rot"];
+            Vector3 vec = (Vector3)data["velocity"];//local                
+            float speed = (float)data["speed"];
+            float dmg = (float)data["dmg"];
+            float varx = (float)data["varx"];
+            float vary = (float)data["vary"];
 
             if (this.transform != null) {
                 Vector3 dir = this.transform.TransformDirection(vec * speed);
@@ -91,7 +91,7 @@ public class brasania_rangedWeapon : MonoBehaviour {
                             PhotonNetwork.player.ID};
 
                         // debug projectile
-                        GameObject projectile = (GameObject)PhotonNetwork.Instantiate(m_Projectile.name, pos, rot, 0, initData);
+                        GameObject projectile = PhotonNetwork.Instantiate(m_Projectile.name, pos, rot, 0, initData);
 
                         if (projectile.collider) {
                             Destroy(projectile.collider);
@@ -156,7 +156,7 @@ public class brasania_rangedWeapon : MonoBehaviour {
         float speed = (float)ht["speed"];
         float dmg = (float)ht["dmg"];               
                  
-        GameObject goproj = (GameObject)PhotonNetwork.Instantiate(m_Projectile.name, pos, rot, 0);
+        GameObject goproj = PhotonNetwork.Instantiate(m_Projectile.name, pos, rot, 0);
         goproj.GetComponent<brasania_Projectile>().m_Dmg = dmg;
 
         goproj.rigidbody.velocity = this.transform.TransformDirection(velocity * speed);        

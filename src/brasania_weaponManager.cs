@@ -59,15 +59,14 @@ public class brasania_weaponManager : Photon.MonoBehaviour {
             return;
         }
         if( _data != null) { 
-            Hashtable data = _data;
             if( photonView.isMine) {
                 ExitGames.Client.Photon.Hashtable ht = new ExitGames.Client.Photon.Hashtable();
-                ht.Add("pos", data["pos"]);
-                ht.Add("rot", data["rot"]);
-                ht.Add("velocity", data["velocity"]);
-                ht.Add("speed", data["speed"]);
-                ht.Add("dmg", data["dmg"]);
-                ht.Add("realvec", data["realvec"]);
+                ht.Add("pos", _data["pos"]);
+                ht.Add("rot", _data["rot"]);
+                ht.Add("velocity", _data["velocity"]);
+                ht.Add("speed", _data["speed"]);
+                ht.Add("dmg", _data["dmg"]);
+                ht.Add("realvec", _data["realvec"]);
                 ht.Add("isflamer", m_isFlamer);
                 ht.Add("isSlimer", m_isSlimer);
                 ht.Add("shooterid", PhotonNetwork.player.ID);
@@ -80,15 +79,15 @@ public class brasania_weaponManager : Photon.MonoBehaviour {
     }
 
     void createProjectile(GameObject _proj, ExitGames.Client.Photon.Hashtable _data) {
-        Vector3 ps = (Vector3)_data["pos"];
-        Quaternion rt = (Quaternion)_data["rot"];
+        Vector3 pos = (Vector3)_data["pos"];
+        Quaternion rot = (Quaternion)_data["rot"];
         float dmg = (float)_data["dmg"];
         Vector3 realvel = (Vector3)_data["realvec"];
         bool isFlamer = (bool)_data["isflamer"];
         bool isslimer = (bool)_data["isSlimer"];
         int shooterid = (int)_data["shooterid"];
 
-        GameObject projInstance = (GameObject)Instantiate(_proj, ps, rt);
+        GameObject projInstance = (GameObject)Instantiate(_proj, pos, rot);
         block3d_normal_projectile bullet = projInstance.GetComponent<block3d_normal_projectile>();
         if( bullet != null) {
             bullet.ShooterID = shooterid;

@@ -74,7 +74,7 @@ public class block3d_ObjectSpawner : Photon.MonoBehaviour
 						v3RandSpawn = Vector3.zero;
 					}
 					//get a random spawn
-					GameObject clone = (GameObject)PhotonNetwork.Instantiate(spawn.m_Prefabs[UnityEngine.Random.Range(0,spawn.m_Prefabs.Length)].name,v3RandSpawn*spawn.m_DisFromSpawner + pos,transform.rotation,0);
+					GameObject clone = PhotonNetwork.Instantiate(spawn.m_Prefabs[UnityEngine.Random.Range(0,spawn.m_Prefabs.Length)].name,v3RandSpawn*spawn.m_DisFromSpawner + pos,transform.rotation,0);
 					if(spawn.m_AddRigidbody)
 					{
 						clone.AddComponent<Rigidbody>();						

@@ -135,7 +135,7 @@ public class photon_mainmenu : Photon.MonoBehaviour {
             if(PhotonNetwork.connectionStateDetailed == PeerState.Disconnected || PhotonNetwork.connectionStateDetailed == PeerState.PeerCreated)
             {
                 PhotonNetwork.ConnectUsingSettings(m_GameVersion);
-                m_OnlinePlayers.text = string.Format("NO CONNECTION");
+                m_OnlinePlayers.text = "NO CONNECTION";
             }
         }
     }
@@ -237,17 +237,17 @@ public class photon_mainmenu : Photon.MonoBehaviour {
         // m_SpawnPoints is reset to null in LoadMap and refilled by AddSpawnPoint, so spawning
         // before any point registers throws here.
         int _start = Random.Range(0, m_SpawnPoints.Count), _tried = 0;
-        bg_Spawnpoint _pos = m_SpawnPoints[_start];
+        bg_Spawnpoint _point = m_SpawnPoints[_start];
 
         // Tries the points in turn from a random one until one reports CanSpawn; if none can, the
         // last one tried is used. An empty list throws on the index.
-        while (!_pos.CanSpawn() && ++_tried < m_SpawnPoints.Count)
+        while (!_point.CanSpawn() && ++_tried < m_SpawnPoints.Count)
         {
-            _pos = m_SpawnPoints[(_start + _tried) % m_SpawnPoints.Count];
+            _point = m_SpawnPoints[(_start + _tried) % m_SpawnPoints.Count];
         }
         
 
-        return _pos.transform;
+        return _point.transform;
     }
 
     public void SetRoomCamera(GameObject _cam)
@@ -490,7 +490,7 @@ public class photon_mainmenu : Photon.MonoBehaviour {
             // and Deaths are zeroed for the next round.
             if(checkKills())
             {
-                if((bool)m_Player)
+                if(m_Player)
                 {
                     PhotonNetwork.Destroy(m_Player);
                 }
@@ -532,7 +532,7 @@ public class photon_mainmenu : Photon.MonoBehaviour {
                         // see the winner's name.
                         if (_p.ID == PhotonNetwork.player.ID)
                         {
-                            _winner = string.Format("{0}", "You Won!");
+                            _winner = "You Won!";
                         }
                         else
                         {

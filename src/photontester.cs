@@ -21,7 +21,7 @@ public class photontester : MonoBehaviour {
 	}
 	
 	void OnJoinedRoom (){
-		GameObject _player = PhotonNetwork.Instantiate(m_pfb_NetworkPlayer.name, this.transform.position, this.transform.rotation, 0);
+		PhotonNetwork.Instantiate(m_pfb_NetworkPlayer.name, this.transform.position, this.transform.rotation, 0);
 	}
 
 	void OnGUI (){

@@ -139,11 +139,9 @@ public class wg_PhotonRemoteDisabler : MonoBehaviour
 		{
 			if( m_PV != null)
 			{
-				int newViewID = 0;
-
 				// A view ID allocated here belongs to this client. Every client adopts it, which
 				// makes this client the view's owner.
-				newViewID = PhotonNetwork.AllocateViewID();
+				int newViewID = PhotonNetwork.AllocateViewID();
 
 				
 				
@@ -173,9 +171,7 @@ public class wg_PhotonRemoteDisabler : MonoBehaviour
 	/// </summary>
 	public void SwapViewIdToMC()
 	{
-		int newViewID = 0;
-		
-		newViewID = PhotonNetwork.AllocateViewID();
+		int newViewID = PhotonNetwork.AllocateViewID();
 		
 		
 		
@@ -206,8 +202,8 @@ public class wg_PhotonRemoteDisabler : MonoBehaviour
 			if (_propsThatChanged.ContainsKey( m_RP_Key_VehicleViewID ) )
 			{
 				// The stored value must be a boxed int, or the cast throws.
-				int newRedShipViewId = (int)_propsThatChanged[m_RP_Key_VehicleViewID];
-				m_PV.viewID = newRedShipViewId;
+				int newViewID = (int)_propsThatChanged[m_RP_Key_VehicleViewID];
+				m_PV.viewID = newViewID;
 			}
 		}
 	}

@@ -41,7 +41,7 @@ public class wg_VehicleController : MonoBehaviour
     public bool IsShootButtonPressed()
     {
         // A press counts whenever tapCount is above zero.
-        return m_btnShoot.tapCount > 0 ? true : false;
+        return m_btnShoot.tapCount > 0;
     }
 
     public void SetButtonShoot(bool _val)
@@ -57,7 +57,7 @@ public class wg_VehicleController : MonoBehaviour
 
     public bool IsEnterButtonPressed()
     {
-        return m_BtnEnterVehicle.tapCount > 0 ? true : false;
+        return m_BtnEnterVehicle.tapCount > 0;
     }
 
     public void SetButtonExit(bool _val)
@@ -68,7 +68,7 @@ public class wg_VehicleController : MonoBehaviour
 
     public bool IsExitButtonPressed()
     {
-        return m_BtnExitVehicle.tapCount > 0 ? true : false;
+        return m_BtnExitVehicle.tapCount > 0;
     }
 
     public void SetMovementJoystick(bool _val)

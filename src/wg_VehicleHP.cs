@@ -41,20 +41,12 @@ public class wg_VehicleHP : MonoBehaviour
 
         if (m_vehicle == null)
         {
-            bg_Vehicle a = GetComponent<bg_Vehicle>();
-            if (a != null)
-            {
-                m_vehicle = a;
-            }
+            m_vehicle = GetComponent<bg_Vehicle>();
         }
 
         if (m_explode == null)
         {
-            wg_ExplodeIntoDebris a = GetComponent<wg_ExplodeIntoDebris>();
-            if (a != null)
-            {
-                m_explode = a;
-            }
+            m_explode = GetComponent<wg_ExplodeIntoDebris>();
         }
 
         // Colours are captured once so FlashMats can restore them. Index i matches renderer i.
@@ -100,14 +92,12 @@ public class wg_VehicleHP : MonoBehaviour
         int bulletid = (int)_data[1];
         int dmg = (int)_data[2];
 
-        float fdmg = dmg;
-
         // Only a repeat of the last bullet id is dropped. Ids 5,5,6,5 apply damage three times.
         if (bulletid != m_LastBulletId)
         {
             m_LastBulletId = bulletid;
 
-            rxDmg(fdmg, shooterid);
+            rxDmg(dmg, shooterid);
         }
     }
 
@@ -198,13 +188,11 @@ public class wg_VehicleHP : MonoBehaviour
         {
             return;
         }
-        int hittedid = (int)_hitdata[0];
+        // Debris carries integer damage in its first entry.
+        int dmg = (int)_hitdata[0];
         int id = (int)_hitdata[1];
 
-        // Debris carries integer damage in its first entry.
-        float fdmg = hittedid;
-
-        rxDmg(fdmg, id);
+        rxDmg(dmg, id);
     }
 
     public void BeenHit(float _dmg)
